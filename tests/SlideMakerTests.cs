@@ -1,0 +1,211 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+namespace YAMJ_To_Mede8er {
+    /// <summary>
+    /// Every test here reads or writes the current user's registry, and Options saves from its
+    /// finalizer whenever the GC runs it, so they share one collection and never run in parallel.
+    /// </summary>
+    [Collection("Registry")]
+    public class MainFormTests {
+        [Fact]
+        public void WindowOpensWithSettingsCoverListAndLoadedValuesInTheLog() {
+            Settings.Clear();
+            Settings.UseWindow((options, coverList, log) => {
+                Assert.Equal(options.YamjDetailList, coverList.Items.Cast<YamjDetail>());
+                Assert.Equal("None", coverList.Text);
+                Assert.Equal(new[] {
+                    "Jukebox folder: ", "Skin folder: ", "Image size: 1280 x 720", "Watermark position: 1095, 630",
+                    "Watermark size: 150 x 65", "Overscan adjustment: 0%", ""
+                }, log.Text.Split('\n'));
+            });
+        }
+
+        [Fact]
+        public void PickingACoverSetsTheCoverImage() {
+            Settings.Clear();
+            Settings.UseWindow((options, coverList, log) => {
+                coverList.SelectedIndex = 3;
+                Assert.Same(options.YamjDetailList[3], options.CoverImage);
+            });
+        }
+
+        [Fact]
+        public void LogShowsEachChangeAsTheSetterLeftItAndKeepsTheNewestLineInView() {
+            Settings.Clear();
+            Settings.UseWindow((options, coverList, log) => {
+                for (var i = 0; i < 30; i++)
+                    options.OverscanAdjustment = i;
+                options.WatermarkX = 5000;
+                Assert.EndsWith("Overscan adjustment: 20%\nWatermark position: 1130, 630\n", log.Text);
+                Assert.InRange(log.GetPositionFromCharIndex(log.TextLength - 1).Y, 0, log.ClientSize.Height);
+            });
+        }
+
+        [Fact]
+        public void SettingsSavedOnCloseAreFoundAtTheNextStart() {
+            Settings.Clear();
+            Settings.UseWindow((options, coverList, log) => {
+                options.JukeboxFolder = "/media/jukebox";
+                options.ProcessAllTitiles = false;
+                coverList.SelectedIndex = 2;
+            });
+            Settings.SaveReleasedOptions();
+            Settings.UseWindow((options, coverList, log) => {
+                Assert.Equal("/media/jukebox", options.JukeboxFolder);
+                Assert.False(options.ProcessAllTitiles);
+                Assert.Equal("Poster File", coverList.Text);
+                Assert.StartsWith("Jukebox folder: /media/jukebox\n", log.Text);
+            });
+        }
+    }
+
+    [Collection("Registry")]
+    public class OptionsTests {
+        [Fact]
+        public void LoadsSavedValuesUnclampedAndMatchesTheCoverByName() {
+            Settings.Clear();
+            using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
+                key.SetValue("SkinFolder", "/skins/dark");
+                key.SetValue("CoverImageElement", "Thumbnail");
+                key.SetValue("ImageWidth", 1920);
+                key.SetValue("WatermarkLeft", 5000);
+                key.SetValue("OverscanAdjustment", 35);
+                key.SetValue("ProcessAllTitles", "false");
+            }
+            var options = new Options();
+            Assert.Equal("/skins/dark", options.SkinFolder);
+            Assert.Same(options.YamjDetailList[3], options.CoverImage);
+            Assert.Equal(1920, options.ImageWidth);
+            Assert.Equal(720, options.ImageHeight);
+            Assert.Equal(5000, options.WatermarkX);
+            Assert.Equal(35, options.OverscanAdjustment);
+            Assert.False(options.ProcessAllTitiles);
+
+            using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
+                key.SetValue("CoverImageElement", "Fanart");
+                key.SetValue("ProcessAllTitles", "TRUE");
+            }
+            options = new Options();
+            Assert.Same(options.YamjDetailList[0], options.CoverImage);
+            Assert.True(options.ProcessAllTitiles);
+        }
+
+        [Fact]
+        public void SettersKeepTheWatermarkInsideTheImageAndTheOverscanWithinRange() {
+            Settings.Clear();
+            var options = new Options();
+            options.WatermarkWidth = 149;
+            options.WatermarkHeight = 64;
+            Assert.Equal(new[] { 150, 65 }, new[] { options.WatermarkWidth, options.WatermarkHeight });
+
+            options.WatermarkWidth = 300;
+            options.WatermarkX = 5000;
+            options.WatermarkY = -20;
+            Assert.Equal(new[] { 980, 0 }, new[] { options.WatermarkX, options.WatermarkY });
+            options.WatermarkY = 5000;
+            Assert.Equal(655, options.WatermarkY);
+
+            options.OverscanAdjustment = 21;
+            Assert.Equal(20, options.OverscanAdjustment);
+            options.OverscanAdjustment = -1;
+            Assert.Equal(0, options.OverscanAdjustment);
+        }
+
+        [Fact]
+        public void FolderAndSizeEventsFireOnlyOnARealChangeAndWatermarkEventsOnEverySet() {
+            Settings.Clear();
+            var options = new Options();
+            var folder = 0;
+            var size = 0;
+            var position = 0;
+            options.JukeboxFolderChanged += (sender, e) => folder++;
+            options.ImageSizeChanged += (sender, e) => size++;
+            options.WatermarkPositionChanged += (sender, e) => position++;
+
+            options.JukeboxFolder = "";
+            options.ImageWidth = 1280;
+            options.WatermarkX = 1095;
+            Assert.Equal(new[] { 1, 1, 2 }, new[] { folder, size, position });
+
+            options.JukeboxFolder = "/media";
+            options.ImageHeight = 1080;
+            Assert.Equal(new[] { 2, 2 }, new[] { folder, size });
+        }
+
+        [Fact]
+        public void SavingSkipsEmptyNamesAndNonPositiveSizesButWritesZeroPositions() {
+            Settings.Clear();
+            using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
+                key.SetValue("JukeboxFolder", "/media/jukebox");
+                key.SetValue("ImageWidth", 1920);
+            }
+            Settings.OnOwnThread(() => {
+                var options = new Options();
+                options.WatermarkX = 0;
+                options.JukeboxFolder = "";
+                options.ImageWidth = 0;
+            });
+            Settings.SaveReleasedOptions();
+            using (var key = Registry.CurrentUser.OpenSubKey(Settings.Key)) {
+                Assert.Equal("/media/jukebox", key.GetValue("JukeboxFolder"));
+                Assert.Equal(1920, key.GetValue("ImageWidth"));
+                Assert.Equal(0, key.GetValue("WatermarkLeft"));
+            }
+        }
+    }
+
+    internal static class Settings {
+        public const string Key = "Software\\YamjToMede8er";
+
+        /// <summary>
+        /// Saves first, so that no Options let go before it writes over the next test's settings.
+        /// </summary>
+        public static void Clear() {
+            SaveReleasedOptions();
+            Registry.CurrentUser.DeleteSubKeyTree(Key, false);
+        }
+
+        /// <summary>
+        /// Runs the finalizer, which saves, of every Options let go so far.
+        /// </summary>
+        public static void SaveReleasedOptions() {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+
+        public static void UseWindow(Action<Options, ComboBox, LoggingBox> use) {
+            OnOwnThread(() => {
+                using (var form = new MainForm()) {
+                    form.Show();
+                    use((Options) form.Controls.OfType<PropertyGrid>().Single().SelectedObject,
+                        form.Controls.OfType<ComboBox>().Single(), form.Controls.OfType<LoggingBox>().Single());
+                    form.Close();
+                }
+            });
+        }
+
+        /// <summary>
+        /// The thread's stack is gone when it ends, so no stale reference left on it keeps an
+        /// Options from being finalized by the next Clear.
+        /// </summary>
+        public static void OnOwnThread(Action action) {
+            Exception failure = null;
+            var thread = new Thread(() => {
+                try {
+                    action();
+                } catch (Exception e) {
+                    failure = e;
+                }
+            });
+            thread.Start();
+            thread.Join();
+            if (failure != null)
+                throw failure;
+        }
+    }
+}
