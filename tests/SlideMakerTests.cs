@@ -14,7 +14,7 @@ namespace YAMJ_To_Mede8er {
     public class MainFormTests {
         [Fact]
         public void WindowOpensWithSettingsCoverListAndLoadedValuesInTheLog() {
-            Settings.Clear();
+            Settings.FromScratch();
             Settings.UseWindow((options, coverList, log) => {
                 Assert.Equal(options.YamjDetailList, coverList.Items.Cast<YamjDetail>());
                 Assert.Equal("None", coverList.Text);
@@ -27,7 +27,7 @@ namespace YAMJ_To_Mede8er {
 
         [Fact]
         public void PickingACoverSetsTheCoverImage() {
-            Settings.Clear();
+            Settings.FromScratch();
             Settings.UseWindow((options, coverList, log) => {
                 coverList.SelectedIndex = 3;
                 Assert.Same(options.YamjDetailList[3], options.CoverImage);
@@ -36,7 +36,7 @@ namespace YAMJ_To_Mede8er {
 
         [Fact]
         public void LogShowsEachChangeAsTheSetterLeftItAndKeepsTheNewestLineInView() {
-            Settings.Clear();
+            Settings.FromScratch();
             Settings.UseWindow((options, coverList, log) => {
                 for (var i = 0; i < 30; i++)
                     options.OverscanAdjustment = i;
@@ -48,13 +48,13 @@ namespace YAMJ_To_Mede8er {
 
         [Fact]
         public void SettingsSavedOnCloseAreFoundAtTheNextStart() {
-            Settings.Clear();
-            Settings.UseWindow((options, coverList, log) => {
+            Settings.FromScratch();
+            var released = Settings.UseWindow((options, coverList, log) => {
                 options.JukeboxFolder = "/media/jukebox";
                 options.ProcessAllTitiles = false;
                 coverList.SelectedIndex = 2;
             });
-            Settings.SaveReleasedOptions();
+            Settings.SaveReleasedOptions(released);
             Settings.UseWindow((options, coverList, log) => {
                 Assert.Equal("/media/jukebox", options.JukeboxFolder);
                 Assert.False(options.ProcessAllTitiles);
@@ -68,89 +68,94 @@ namespace YAMJ_To_Mede8er {
     public class OptionsTests {
         [Fact]
         public void LoadsSavedValuesUnclampedAndMatchesTheCoverByName() {
-            Settings.Clear();
-            using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
-                key.SetValue("SkinFolder", "/skins/dark");
-                key.SetValue("CoverImageElement", "Thumbnail");
-                key.SetValue("ImageWidth", 1920);
-                key.SetValue("WatermarkLeft", 5000);
-                key.SetValue("OverscanAdjustment", 35);
-                key.SetValue("ProcessAllTitles", "false");
-            }
-            var options = new Options();
-            Assert.Equal("/skins/dark", options.SkinFolder);
-            Assert.Same(options.YamjDetailList[3], options.CoverImage);
-            Assert.Equal(1920, options.ImageWidth);
-            Assert.Equal(720, options.ImageHeight);
-            Assert.Equal(5000, options.WatermarkX);
-            Assert.Equal(35, options.OverscanAdjustment);
-            Assert.False(options.ProcessAllTitiles);
+            Settings.FromScratch(() => {
+                using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
+                    key.SetValue("SkinFolder", "/skins/dark");
+                    key.SetValue("CoverImageElement", "Thumbnail");
+                    key.SetValue("ImageWidth", 1920);
+                    key.SetValue("WatermarkLeft", 5000);
+                    key.SetValue("OverscanAdjustment", 35);
+                    key.SetValue("ProcessAllTitles", "false");
+                }
+                var options = new Options();
+                Assert.Equal("/skins/dark", options.SkinFolder);
+                Assert.Same(options.YamjDetailList[3], options.CoverImage);
+                Assert.Equal(1920, options.ImageWidth);
+                Assert.Equal(720, options.ImageHeight);
+                Assert.Equal(5000, options.WatermarkX);
+                Assert.Equal(35, options.OverscanAdjustment);
+                Assert.False(options.ProcessAllTitiles);
 
-            using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
-                key.SetValue("CoverImageElement", "Fanart");
-                key.SetValue("ProcessAllTitles", "TRUE");
-            }
-            options = new Options();
-            Assert.Same(options.YamjDetailList[0], options.CoverImage);
-            Assert.True(options.ProcessAllTitiles);
+                using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
+                    key.SetValue("CoverImageElement", "Fanart");
+                    key.SetValue("ProcessAllTitles", "TRUE");
+                }
+                options = new Options();
+                Assert.Same(options.YamjDetailList[0], options.CoverImage);
+                Assert.True(options.ProcessAllTitiles);
+            });
         }
 
         [Fact]
         public void SettersKeepTheWatermarkInsideTheImageAndTheOverscanWithinRange() {
-            Settings.Clear();
-            var options = new Options();
-            options.WatermarkWidth = 149;
-            options.WatermarkHeight = 64;
-            Assert.Equal(new[] { 150, 65 }, new[] { options.WatermarkWidth, options.WatermarkHeight });
+            Settings.FromScratch(() => {
+                var options = new Options();
+                options.WatermarkWidth = 149;
+                options.WatermarkHeight = 64;
+                Assert.Equal(new[] { 150, 65 }, new[] { options.WatermarkWidth, options.WatermarkHeight });
 
-            options.WatermarkWidth = 300;
-            options.WatermarkX = 5000;
-            options.WatermarkY = -20;
-            Assert.Equal(new[] { 980, 0 }, new[] { options.WatermarkX, options.WatermarkY });
-            options.WatermarkY = 5000;
-            Assert.Equal(655, options.WatermarkY);
+                options.WatermarkWidth = 300;
+                options.WatermarkX = 5000;
+                options.WatermarkY = -20;
+                Assert.Equal(new[] { 980, 0 }, new[] { options.WatermarkX, options.WatermarkY });
+                options.WatermarkY = 5000;
+                Assert.Equal(655, options.WatermarkY);
 
-            options.OverscanAdjustment = 21;
-            Assert.Equal(20, options.OverscanAdjustment);
-            options.OverscanAdjustment = -1;
-            Assert.Equal(0, options.OverscanAdjustment);
+                options.OverscanAdjustment = 21;
+                Assert.Equal(20, options.OverscanAdjustment);
+                options.OverscanAdjustment = -1;
+                Assert.Equal(0, options.OverscanAdjustment);
+            });
         }
 
         [Fact]
         public void FolderAndSizeEventsFireOnlyOnARealChangeAndWatermarkEventsOnEverySet() {
-            Settings.Clear();
-            var options = new Options();
-            var folder = 0;
-            var size = 0;
-            var position = 0;
-            options.JukeboxFolderChanged += (sender, e) => folder++;
-            options.ImageSizeChanged += (sender, e) => size++;
-            options.WatermarkPositionChanged += (sender, e) => position++;
+            Settings.FromScratch(() => {
+                var options = new Options();
+                var folder = 0;
+                var size = 0;
+                var position = 0;
+                options.JukeboxFolderChanged += (sender, e) => folder++;
+                options.ImageSizeChanged += (sender, e) => size++;
+                options.WatermarkPositionChanged += (sender, e) => position++;
 
-            options.JukeboxFolder = "";
-            options.ImageWidth = 1280;
-            options.WatermarkX = 1095;
-            Assert.Equal(new[] { 1, 1, 2 }, new[] { folder, size, position });
+                options.JukeboxFolder = "";
+                options.ImageWidth = 1280;
+                options.WatermarkX = 1095;
+                Assert.Equal(new[] { 1, 1, 2 }, new[] { folder, size, position });
 
-            options.JukeboxFolder = "/media";
-            options.ImageHeight = 1080;
-            Assert.Equal(new[] { 2, 2 }, new[] { folder, size });
+                options.JukeboxFolder = "/media";
+                options.ImageHeight = 1080;
+                Assert.Equal(new[] { 2, 2 }, new[] { folder, size });
+            });
         }
 
         [Fact]
         public void SavingSkipsEmptyNamesAndNonPositiveSizesButWritesZeroPositions() {
-            Settings.Clear();
+            Settings.FromScratch();
             using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
                 key.SetValue("JukeboxFolder", "/media/jukebox");
                 key.SetValue("ImageWidth", 1920);
             }
+            WeakReference released = null;
             Settings.OnOwnThread(() => {
                 var options = new Options();
+                released = new WeakReference(options);
                 options.WatermarkX = 0;
                 options.JukeboxFolder = "";
                 options.ImageWidth = 0;
             });
-            Settings.SaveReleasedOptions();
+            Settings.SaveReleasedOptions(released);
             using (var key = Registry.CurrentUser.OpenSubKey(Settings.Key)) {
                 Assert.Equal("/media/jukebox", key.GetValue("JukeboxFolder"));
                 Assert.Equal(1920, key.GetValue("ImageWidth"));
@@ -163,35 +168,57 @@ namespace YAMJ_To_Mede8er {
         public const string Key = "Software\\YamjToMede8er";
 
         /// <summary>
-        /// Saves first, so that no Options let go before it writes over the next test's settings.
+        /// Saves first, so that no Options let go before it writes over the test's settings, and
+        /// runs the test on a thread of its own, so that none of its Options outlives it.
         /// </summary>
-        public static void Clear() {
+        public static void FromScratch(Action test = null) {
             SaveReleasedOptions();
             Registry.CurrentUser.DeleteSubKeyTree(Key, false);
+            if (test != null)
+                OnOwnThread(test);
         }
 
         /// <summary>
-        /// Runs the finalizer, which saves, of every Options let go so far.
+        /// Runs the finalizer, which saves, of every Options let go so far. Mono's GC scans stacks
+        /// conservatively, so a stale reference may keep an Options for a pass: given one, this
+        /// collects until it is gone.
         /// </summary>
-        public static void SaveReleasedOptions() {
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
+        public static void SaveReleasedOptions(WeakReference options = null) {
+            var passes = 0;
+            do {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            } while (options != null && options.IsAlive && ++passes < 20);
         }
 
-        public static void UseWindow(Action<Options, ComboBox, LoggingBox> use) {
+        /// <summary>
+        /// Runs the window as Program does, calls use once it is shown, then closes it.
+        /// </summary>
+        public static WeakReference UseWindow(Action<Options, ComboBox, LoggingBox> use) {
+            WeakReference released = null;
             OnOwnThread(() => {
-                using (var form = new MainForm()) {
-                    form.Show();
-                    use((Options) form.Controls.OfType<PropertyGrid>().Single().SelectedObject,
-                        form.Controls.OfType<ComboBox>().Single(), form.Controls.OfType<LoggingBox>().Single());
+                var form = new MainForm();
+                var options = (Options) form.Controls.OfType<PropertyGrid>().Single().SelectedObject;
+                released = new WeakReference(options);
+                Exception failure = null;
+                form.Shown += (sender, e) => {
+                    try {
+                        use(options, form.Controls.OfType<ComboBox>().Single(), form.Controls.OfType<LoggingBox>().Single());
+                    } catch (Exception exception) {
+                        failure = exception;
+                    }
                     form.Close();
-                }
+                };
+                Application.Run(form);
+                if (failure != null)
+                    throw failure;
             });
+            return released;
         }
 
         /// <summary>
         /// The thread's stack is gone when it ends, so no stale reference left on it keeps an
-        /// Options from being finalized by the next Clear.
+        /// Options from being finalized by the next SaveReleasedOptions.
         /// </summary>
         public static void OnOwnThread(Action action) {
             Exception failure = null;
