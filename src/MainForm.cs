@@ -24,7 +24,10 @@ namespace YAMJ_To_Mede8er {
             _coverList.DropDownStyle = ComboBoxStyle.DropDownList;
             _coverList.Items.AddRange(_options.YamjDetailList);
             _coverList.SelectedItem = _options.CoverImage;
-            _coverList.SelectedIndexChanged += (sender, e) => _options.CoverImage = (YamjDetail) _coverList.SelectedItem;
+            _coverList.SelectedIndexChanged += (sender, e) => {
+                _options.CoverImage = (YamjDetail) _coverList.SelectedItem;
+                _grid.Refresh();
+            };
 
             _log.Dock = DockStyle.Bottom;
             _log.Height = 180;
