@@ -5,6 +5,7 @@ namespace YAMJ_To_Mede8er {
     /// <summary>
     /// The settings in a grid, the cover element list under them and the log at the bottom. Each
     /// change event writes a line to the log, and subscribing writes the loaded values first.
+    /// Closing the window saves the settings.
     /// </summary>
     public class MainForm : Form {
         private readonly Options _options = new Options();
@@ -35,6 +36,7 @@ namespace YAMJ_To_Mede8er {
             Controls.Add(_grid);
             Controls.Add(_coverList);
             Controls.Add(_log);
+            FormClosed += (sender, e) => _options.Save();
 
             _options.JukeboxFolderChanged += (sender, e) => Log("Jukebox folder: " + _options.JukeboxFolder);
             _options.SkinFolderChanged += (sender, e) => Log("Skin folder: " + _options.SkinFolder);

@@ -7,11 +7,6 @@ namespace YAMJ_To_Mede8er {
         private static void Main() {
             Application.EnableVisualStyles();
             Application.Run(new MainForm());
-
-            // Options saves in its finalizer, and Mono cannot run that once the runtime is
-            // shutting down, so the closed window's Options is finalized here.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
         }
     }
 }

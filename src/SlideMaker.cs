@@ -122,7 +122,7 @@ namespace YAMJ_To_Mede8er {
 
     /// <summary>
     /// User settings for slide generation. They are loaded from HKCU when constructed and written
-    /// back by the finalizer.
+    /// back by Save.
     /// </summary>
     public class Options {
         /// <summary>
@@ -159,7 +159,7 @@ namespace YAMJ_To_Mede8er {
             ReadValuesFromRegistry();
         }
 
-        ~Options() {
+        public void Save() {
             SaveValuesToRegistry();
         }
 

@@ -7,8 +7,8 @@ using Xunit;
 
 namespace YAMJ_To_Mede8er {
     /// <summary>
-    /// Every test here reads or writes the current user's registry, and Options saves from its
-    /// finalizer whenever the GC runs it, so they share one collection and never run in parallel.
+    /// Every test here reads or writes the current user's registry, so they share one collection
+    /// and never run in parallel.
     /// </summary>
     [Collection("Registry")]
     public class MainFormTests {
@@ -49,12 +49,11 @@ namespace YAMJ_To_Mede8er {
         [Fact]
         public void SettingsSavedOnCloseAreFoundAtTheNextStart() {
             Settings.FromScratch();
-            var released = Settings.UseWindow((options, coverList, log) => {
+            Settings.UseWindow((options, coverList, log) => {
                 options.JukeboxFolder = "/media/jukebox";
                 options.ProcessAllTitiles = false;
                 coverList.SelectedIndex = 2;
             });
-            Settings.SaveReleasedOptions(released);
             Settings.UseWindow((options, coverList, log) => {
                 Assert.Equal("/media/jukebox", options.JukeboxFolder);
                 Assert.False(options.ProcessAllTitiles);
@@ -68,94 +67,92 @@ namespace YAMJ_To_Mede8er {
     public class OptionsTests {
         [Fact]
         public void LoadsSavedValuesUnclampedAndMatchesTheCoverByName() {
-            Settings.FromScratch(() => {
-                using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
-                    key.SetValue("SkinFolder", "/skins/dark");
-                    key.SetValue("CoverImageElement", "Thumbnail");
-                    key.SetValue("ImageWidth", 1920);
-                    key.SetValue("WatermarkLeft", 5000);
-                    key.SetValue("OverscanAdjustment", 35);
-                    key.SetValue("ProcessAllTitles", "false");
-                }
-                var options = new Options();
-                Assert.Equal("/skins/dark", options.SkinFolder);
-                Assert.Same(options.YamjDetailList[3], options.CoverImage);
-                Assert.Equal(1920, options.ImageWidth);
-                Assert.Equal(720, options.ImageHeight);
-                Assert.Equal(5000, options.WatermarkX);
-                Assert.Equal(35, options.OverscanAdjustment);
-                Assert.False(options.ProcessAllTitiles);
+            Settings.FromScratch();
+            using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
+                key.SetValue("SkinFolder", "/skins/dark");
+                key.SetValue("CoverImageElement", "Thumbnail");
+                key.SetValue("ImageWidth", 1920);
+                key.SetValue("WatermarkLeft", 5000);
+                key.SetValue("OverscanAdjustment", 35);
+                key.SetValue("ProcessAllTitles", "false");
+            }
+            var options = new Options();
+            Assert.Equal("/skins/dark", options.SkinFolder);
+            Assert.Same(options.YamjDetailList[3], options.CoverImage);
+            Assert.Equal(1920, options.ImageWidth);
+            Assert.Equal(720, options.ImageHeight);
+            Assert.Equal(5000, options.WatermarkX);
+            Assert.Equal(35, options.OverscanAdjustment);
+            Assert.False(options.ProcessAllTitiles);
 
-                using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
-                    key.SetValue("CoverImageElement", "Fanart");
-                    key.SetValue("ProcessAllTitles", "TRUE");
-                }
-                options = new Options();
-                Assert.Same(options.YamjDetailList[0], options.CoverImage);
-                Assert.True(options.ProcessAllTitiles);
-            });
+            using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
+                key.SetValue("CoverImageElement", "Fanart");
+                key.SetValue("ProcessAllTitles", "TRUE");
+            }
+            options = new Options();
+            Assert.Same(options.YamjDetailList[0], options.CoverImage);
+            Assert.True(options.ProcessAllTitiles);
         }
 
         [Fact]
         public void SettersKeepTheWatermarkInsideTheImageAndTheOverscanWithinRange() {
-            Settings.FromScratch(() => {
-                var options = new Options();
-                options.WatermarkWidth = 149;
-                options.WatermarkHeight = 64;
-                Assert.Equal(new[] { 150, 65 }, new[] { options.WatermarkWidth, options.WatermarkHeight });
+            Settings.FromScratch();
+            var options = new Options();
+            options.WatermarkWidth = 149;
+            options.WatermarkHeight = 64;
+            Assert.Equal(new[] { 150, 65 }, new[] { options.WatermarkWidth, options.WatermarkHeight });
 
-                options.WatermarkWidth = 300;
-                options.WatermarkX = 5000;
-                options.WatermarkY = -20;
-                Assert.Equal(new[] { 980, 0 }, new[] { options.WatermarkX, options.WatermarkY });
-                options.WatermarkY = 5000;
-                Assert.Equal(655, options.WatermarkY);
+            options.WatermarkWidth = 300;
+            options.WatermarkX = 5000;
+            options.WatermarkY = -20;
+            Assert.Equal(new[] { 980, 0 }, new[] { options.WatermarkX, options.WatermarkY });
+            options.WatermarkY = 5000;
+            Assert.Equal(655, options.WatermarkY);
 
-                options.OverscanAdjustment = 21;
-                Assert.Equal(20, options.OverscanAdjustment);
-                options.OverscanAdjustment = -1;
-                Assert.Equal(0, options.OverscanAdjustment);
-            });
+            options.OverscanAdjustment = 21;
+            Assert.Equal(20, options.OverscanAdjustment);
+            options.OverscanAdjustment = -1;
+            Assert.Equal(0, options.OverscanAdjustment);
         }
 
         [Fact]
         public void FolderAndSizeEventsFireOnlyOnARealChangeAndWatermarkEventsOnEverySet() {
-            Settings.FromScratch(() => {
-                var options = new Options();
-                var folder = 0;
-                var size = 0;
-                var position = 0;
-                options.JukeboxFolderChanged += (sender, e) => folder++;
-                options.ImageSizeChanged += (sender, e) => size++;
-                options.WatermarkPositionChanged += (sender, e) => position++;
+            Settings.FromScratch();
+            var options = new Options();
+            var folder = 0;
+            var size = 0;
+            var position = 0;
+            options.JukeboxFolderChanged += (sender, e) => folder++;
+            options.ImageSizeChanged += (sender, e) => size++;
+            options.WatermarkPositionChanged += (sender, e) => position++;
 
-                options.JukeboxFolder = "";
-                options.ImageWidth = 1280;
-                options.WatermarkX = 1095;
-                Assert.Equal(new[] { 1, 1, 2 }, new[] { folder, size, position });
+            options.JukeboxFolder = "";
+            options.ImageWidth = 1280;
+            options.WatermarkX = 1095;
+            Assert.Equal(new[] { 1, 1, 2 }, new[] { folder, size, position });
 
-                options.JukeboxFolder = "/media";
-                options.ImageHeight = 1080;
-                Assert.Equal(new[] { 2, 2 }, new[] { folder, size });
-            });
+            options.JukeboxFolder = "/media";
+            options.ImageHeight = 1080;
+            Assert.Equal(new[] { 2, 2 }, new[] { folder, size });
         }
 
         [Fact]
-        public void SavingSkipsEmptyNamesAndNonPositiveSizesButWritesZeroPositions() {
+        public void SavingSkipsEmptyNamesAndNonPositiveSizesAndAnOptionsLetGoUnsavedWritesNothing() {
             Settings.FromScratch();
             using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
                 key.SetValue("JukeboxFolder", "/media/jukebox");
                 key.SetValue("ImageWidth", 1920);
             }
-            WeakReference released = null;
-            Settings.OnOwnThread(() => {
-                var options = new Options();
-                released = new WeakReference(options);
-                options.WatermarkX = 0;
-                options.JukeboxFolder = "";
-                options.ImageWidth = 0;
-            });
-            Settings.SaveReleasedOptions(released);
+            var older = new Options[1];
+            Settings.OnOwnThread(() => older[0] = new Options());
+            var options = new Options();
+            options.WatermarkX = 0;
+            options.JukeboxFolder = "";
+            options.ImageWidth = 0;
+            options.Save();
+            older[0] = null;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             using (var key = Registry.CurrentUser.OpenSubKey(Settings.Key)) {
                 Assert.Equal("/media/jukebox", key.GetValue("JukeboxFolder"));
                 Assert.Equal(1920, key.GetValue("ImageWidth"));
@@ -167,39 +164,17 @@ namespace YAMJ_To_Mede8er {
     internal static class Settings {
         public const string Key = "Software\\YamjToMede8er";
 
-        /// <summary>
-        /// Saves first, so that no Options let go before it writes over the test's settings, and
-        /// runs the test on a thread of its own, so that none of its Options outlives it.
-        /// </summary>
-        public static void FromScratch(Action test = null) {
-            SaveReleasedOptions();
+        public static void FromScratch() {
             Registry.CurrentUser.DeleteSubKeyTree(Key, false);
-            if (test != null)
-                OnOwnThread(test);
-        }
-
-        /// <summary>
-        /// Runs the finalizer, which saves, of every Options let go so far. Mono's GC scans stacks
-        /// conservatively, so a stale reference may keep an Options for a pass: given one, this
-        /// collects until it is gone.
-        /// </summary>
-        public static void SaveReleasedOptions(WeakReference options = null) {
-            var passes = 0;
-            do {
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
-            } while (options != null && options.IsAlive && ++passes < 20);
         }
 
         /// <summary>
         /// Runs the window as Program does, calls use once it is shown, then closes it.
         /// </summary>
-        public static WeakReference UseWindow(Action<Options, ComboBox, LoggingBox> use) {
-            WeakReference released = null;
+        public static void UseWindow(Action<Options, ComboBox, LoggingBox> use) {
             OnOwnThread(() => {
                 var form = new MainForm();
                 var options = (Options) form.Controls.OfType<PropertyGrid>().Single().SelectedObject;
-                released = new WeakReference(options);
                 Exception failure = null;
                 form.Shown += (sender, e) => {
                     try {
@@ -213,12 +188,11 @@ namespace YAMJ_To_Mede8er {
                 if (failure != null)
                     throw failure;
             });
-            return released;
         }
 
         /// <summary>
-        /// The thread's stack is gone when it ends, so no stale reference left on it keeps an
-        /// Options from being finalized by the next SaveReleasedOptions.
+        /// The thread's stack is gone when it ends, so Mono's conservative GC finds no stale
+        /// reference on it to an Options made there.
         /// </summary>
         public static void OnOwnThread(Action action) {
             Exception failure = null;
