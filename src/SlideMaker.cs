@@ -290,7 +290,7 @@ namespace YAMJ_To_Mede8er {
             }
         }
 
-        public bool ProcessAllTitiles {
+        public bool ProcessAllTitles {
             get { return _processAllTitles; }
             set { _processAllTitles = value; }
         }

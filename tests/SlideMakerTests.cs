@@ -51,12 +51,12 @@ namespace YAMJ_To_Mede8er {
             Settings.FromScratch();
             Settings.UseWindow((options, coverList, log) => {
                 options.JukeboxFolder = "/media/jukebox";
-                options.ProcessAllTitiles = false;
+                options.ProcessAllTitles = false;
                 coverList.SelectedIndex = 2;
             });
             Settings.UseWindow((options, coverList, log) => {
                 Assert.Equal("/media/jukebox", options.JukeboxFolder);
-                Assert.False(options.ProcessAllTitiles);
+                Assert.False(options.ProcessAllTitles);
                 Assert.Equal("Poster File", coverList.Text);
                 Assert.StartsWith("Jukebox folder: /media/jukebox\n", log.Text);
             });
@@ -83,7 +83,7 @@ namespace YAMJ_To_Mede8er {
             Assert.Equal(720, options.ImageHeight);
             Assert.Equal(5000, options.WatermarkX);
             Assert.Equal(35, options.OverscanAdjustment);
-            Assert.False(options.ProcessAllTitiles);
+            Assert.False(options.ProcessAllTitles);
 
             using (var key = Registry.CurrentUser.CreateSubKey(Settings.Key)) {
                 key.SetValue("CoverImageElement", "Fanart");
@@ -91,7 +91,7 @@ namespace YAMJ_To_Mede8er {
             }
             options = new Options();
             Assert.Same(options.YamjDetailList[0], options.CoverImage);
-            Assert.True(options.ProcessAllTitiles);
+            Assert.True(options.ProcessAllTitles);
         }
 
         [Fact]
