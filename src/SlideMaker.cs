@@ -1,13 +1,6 @@
-#region
-
 using System;
-using System.Data;
-using System.Drawing.Drawing2D;
-using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
-
-#endregion
 
 namespace YAMJ_To_Mede8er {
     /// <summary>
